@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Inherits all simulated store behaviour unchanged.
+/// </summary>
+public class StoreManagerIOS : StoreManagerBase
+{	
+}

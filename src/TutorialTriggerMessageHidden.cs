@@ -1,0 +1,39 @@
+/// <summary>
+/// Completes when one specific tutorial message is hidden; with m_message unset it never fires.
+/// </summary>
+public class TutorialTriggerMessageHidden : TutorialTriggerBase {
+    public TutorialMessage m_message;
+
+    public TutorialTriggerMessageHidden() { }
+
+    public override void Awake() {
+        base.Awake();
+    }
+
+    public override void Start() {
+        base.Start();
+    }
+
+    public override void OnEnable() {
+        base.OnEnable();
+        EventManager.OnTutorialMessageHidden += new EventManager.TutorialMessageHiddenEventHandler(OnMessageHidden);
+    }
+
+    public override void OnDisable() {
+        base.OnDisable();
+        EventManager.OnTutorialMessageHidden -= new EventManager.TutorialMessageHiddenEventHandler(OnMessageHidden);
+    }
+
+    private void OnMessageHidden(TutorialMessage message) {
+        // Hiding of any other message is ignored, so several triggers can watch different messages
+        // at once.
+        if (m_state != State.ACTIVE || m_message == null || m_message != message) return;
+        if (m_delay > 0) {
+            m_timer = 0.0f;
+            m_state = State.DELAY;
+        }
+        else {
+            RaiseEvent();
+        }
+    }
+}
