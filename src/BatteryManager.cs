@@ -261,9 +261,9 @@ public class BatteryManager : MonoBehaviour
 
     private void OnUpgradeItemPurchased(StoreScreen.StoreItem itemType, string itemTitle, string itemCoinsPrice)
     {
-        // Relies on the store enum keeping CAPACITY through DISCHARGE contiguous; any battery
-        // upgrade also refills the battery.
-        if (itemType >= StoreScreen.StoreItem.CAPACITY && itemType <= StoreScreen.StoreItem.DISCHARGE)
+        // Relies on the store enum keeping CAPACITY_UPGRADE_1 through DISCHARGE_UPGRADE_3
+        // contiguous; any battery upgrade also refills the battery.
+        if (itemType >= StoreScreen.StoreItem.CAPACITY_UPGRADE_1 && itemType <= StoreScreen.StoreItem.DISCHARGE_UPGRADE_3)
         {
             m_capacityUpgrade = Mathf.Clamp(Profile.Instance.batteries.capacityUpgrade, 0, CAPACITY.Length - 1);
             m_rechargeUpgrade = Mathf.Clamp(Profile.Instance.batteries.rechargeUpgrade, 0, RECHARGE_RATE.Length - 1);

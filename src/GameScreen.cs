@@ -494,6 +494,10 @@ public class GameScreen : MenuScreen
 
     private void OnLevelStarted(Level level)
     {
+        // Show ran before the level scene was loaded, so it found the previous scene's managers.
+        m_batteryManager = FindObjectOfType(typeof(BatteryManager)) as BatteryManager;
+        m_energySource = FindObjectOfType(typeof(EnergySource)) as EnergySource;
+        m_lightningStormManager = FindObjectOfType(typeof(LightningStormManager)) as LightningStormManager;
     }
 
     private void OnLevelWon(Level level)

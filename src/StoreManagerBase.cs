@@ -12,7 +12,8 @@ public class StoreManagerBase : MonoBehaviour
 		NOT_READY,
 		READY,
 		REFRESHING,
-		PURCHASING
+		PURCHASING,
+		NOT_SUPPORTED
 	}
 	
 	/// <summary>
