@@ -31,10 +31,12 @@ namespace Example
 		public MenuManager menu { get { return UnityEngine.Object.FindObjectOfType(typeof(MenuManager)) as MenuManager; } }
 		public MenuScreen screen { get { return menu.GetCurrentScreen(); } }
 
-		/// <summary>The object of that name on the current screen, a button first.</summary>
-		public GameObject Find(string name)
+		/// <summary>The object of that name, or "Parent/Name", on the current screen, a button first.</summary>
+		public GameObject Find(string path)
 		{
-			return screen.GetComponentsInChildren<Transform>(true).Select(t => t.gameObject).Where(go => go.name == name)
+			string[] names = path.Split('/');
+			return screen.GetComponentsInChildren<Transform>(true)
+				.Where(t => t.name == names.Last() && (names.Length == 1 || t.parent.name == names[0])).Select(t => t.gameObject)
 				.OrderBy(go => go.GetComponent<UIButtonMessage>() == null).FirstOrDefault();
 		}
 
@@ -49,9 +51,7 @@ namespace Example
 		/// <summary>The text of a label of the current screen, named alone or as "Parent/Label".</summary>
 		public string Label(string path)
 		{
-			string[] names = path.Split('/');
-			return screen.GetComponentsInChildren<UILabel>(true)
-				.First(l => l.name == names.Last() && (names.Length == 1 || l.transform.parent.name == names[0])).text;
+			return Find(path).GetComponent<UILabel>().text;
 		}
 
 		public void Key(KeyCode key) { Frame(null, new[] { key }); }

@@ -11,10 +11,15 @@ namespace Example
 		public const int UI_LAYER = 5, LOGICAL = 8, VISUAL = 9, FLOOR = 11;
 
 		static int s_buttons;
+		static Action s_levelContent;
 
-		/// <summary>Scene 0 the splash, 1 and 2 the levels, 3 the test level; "Main" is loaded by name.</summary>
-		public static void Register()
+		/// <summary>
+		/// Scene 0 the splash, 1 and 2 the levels, 3 the test level; "Main" is loaded by name. Extra
+		/// level content, if given, is added to every level.
+		/// </summary>
+		public static void Register(Action levelContent = null)
 		{
+			s_levelContent = levelContent;
 			Host.RegisterScene(0, "Splash", Splash);
 			Host.RegisterScene(1, "Level01", () => Level(true));
 			Host.RegisterScene(2, "Level02", () => Level(false));
@@ -191,9 +196,9 @@ namespace Example
 			floor.center = new Vector3(0, -0.5f, 0);
 			floor.size = new Vector3(40, 1, 40);
 			Make("EnergySource").AddComponent<EnergySource>().transform.position = new Vector3(-4, 1, 0);
-			Element("Conductor", GameElementType.CONDUCTOR, new Vector3(0, 1, -8), 5f).m_mobile = true;
-			Element("LightBulb", GameElementType.LIGHT_BULB, new Vector3(4, 1, 0), 0f);
-			Element("LightDetector", GameElementType.LIGHT_DETECTOR, new Vector3(0, 1, 5), 0f);
+			Element<GameElement>("Conductor", GameElementType.CONDUCTOR, new Vector3(0, 1, -8), 5f).m_mobile = true;
+			Element<GameElement>("LightBulb", GameElementType.LIGHT_BULB, new Vector3(4, 1, 0), 0f);
+			Element<GameElement>("LightDetector", GameElementType.LIGHT_DETECTOR, new Vector3(0, 1, 5), 0f);
 
 			GameObject pan = Make("CameraRig");
 			pan.transform.position = new Vector3(0, 40, 0);
@@ -222,9 +227,10 @@ namespace Example
 				Make("ShowTriggers", message.transform).AddComponent<TutorialTriggerLevelStarted>();
 				Make("HideTriggers", message.transform).AddComponent<TutorialTriggerTapGesture>();
 			}
+			if (s_levelContent != null) s_levelContent();
 		}
 
-		static GameElement Element(string name, GameElementType type, Vector3 position, float radius)
+		public static T Element<T>(string name, GameElementType type, Vector3 position, float radius) where T : GameElement
 		{
 			GameObject go = Make(name, null, LOGICAL);
 			go.transform.position = position;
@@ -233,7 +239,7 @@ namespace Example
 			GameObject visual = Make("VisualCollider", go.transform);
 			visual.layer = VISUAL;
 			visual.AddComponent<BoxCollider>().size = new Vector3(1, 2, 1);
-			GameElement element = go.AddComponent<GameElement>();
+			T element = go.AddComponent<T>();
 			element.m_type = type;
 			element.m_radius = radius;
 			element.m_turnOnDuration = 0.2f;

@@ -36,6 +36,7 @@ namespace UnityEngine
 			if (go != null) go.transform.root.gameObject.m_keep = true;
 		}
 		public static Object FindObjectOfType(Type type) { return Host.Find(type).FirstOrDefault(); }
+		public static T FindObjectOfType<T>() where T : Object { return FindObjectOfType(typeof(T)) as T; }
 		public static Object[] FindObjectsOfType(Type type)
 		{
 			List<Object> found = Host.Find(type).Cast<Object>().ToList();
