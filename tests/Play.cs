@@ -20,6 +20,7 @@ static class Play
 
 	static Play()
 	{
+		EventManager.OnLevelStarted += level => events.Add("started");
 		EventManager.OnLevelWon += level => events.Add("won");
 		EventManager.OnLevelEnded += level => events.Add("ended");
 		EventManager.OnEnergySourceFizzle += source => events.Add("fizzle");
@@ -27,6 +28,10 @@ static class Play
 		EventManager.OnTutorialMessageShown += message => events.Add("tutorial shown");
 		EventManager.OnTutorialMessageHidden += message => events.Add("tutorial hidden");
 		EventManager.OnStatsScreenAnimationFinished += () => events.Add("stats done");
+		EventManager.OnLightningStormArmed += manager => events.Add("armed");
+		EventManager.OnLightningStormActivated += manager => events.Add("storm");
+		EventManager.OnBatteryRechargePackUsed += () => events.Add("pack");
+		EventManager.OnTutorialMessageAborted += message => events.Add("tutorial aborted");
 	}
 
 	public static Player Fresh(Action levelContent = null)

@@ -29,7 +29,10 @@ namespace UnityEngine
 
 		public abstract Bounds bounds { get; }
 
-		/// <summary>Distance along the ray to the surface grown by radius, or -1 for a miss.</summary>
+		/// <summary>
+		/// Distance along the ray to the surface grown by radius, or -1 for a miss; a ray that starts
+		/// inside does not hit, as in Unity.
+		/// </summary>
 		internal abstract float Cast(Ray ray, float radius, out Vector3 normal);
 		internal abstract bool Overlaps(Vector3 point, float radius);
 
@@ -89,6 +92,7 @@ namespace UnityEngine
 				tMax = Math.Min(tMax, t2);
 				if (tMin > tMax) { normal = Vector3.zero; return -1f; }
 			}
+			if (axis < 0) { normal = Vector3.zero; return -1f; }
 			Vector3 n = Vector3.zero;
 			if (axis == 0) n.x = -Math.Sign(dd[0]);
 			if (axis == 1) n.y = -Math.Sign(dd[1]);
@@ -117,7 +121,7 @@ namespace UnityEngine
 			Vector3 c = transform.TransformPoint(center), oc = ray.origin - c;
 			float r = WorldRadius + radius, b = Vector3.Dot(oc, ray.direction), k = oc.sqrMagnitude - r * r;
 			normal = Vector3.zero;
-			if (k <= 0f) { normal = -ray.direction; return 0f; }
+			if (k <= 0f) return -1f;
 			float disc = b * b - k;
 			if (disc < 0f || b > 0f) return -1f;
 			float t = -b - (float)Math.Sqrt(disc);
