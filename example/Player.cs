@@ -24,7 +24,7 @@ namespace Example
 			{
 				if (t > seconds) throw new TimeoutException("Still waiting after " + seconds + " s of play");
 				Frame();
-				Thread.Sleep(1);
+				Thread.Sleep(2);
 			}
 		}
 

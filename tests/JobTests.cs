@@ -189,6 +189,7 @@ public class JobTests
 	{
 		Player p = Play.Level(1);
 		CameraController rig = Object.FindObjectOfType<CameraController>();
+		Assert.Equal(0.3f, rig.zoom, 3);
 		p.Touch(TouchPhase.Ended, Player.ScreenPoint(new Vector3(2, 0, 2)), default(Vector2), 2);
 		p.Wait(1.0f);
 		Assert.Equal(CameraController.ZoomLevel.IN, rig.zoomLevel);

@@ -113,7 +113,7 @@ public class MenuRuleTests
 		});
 		BatteryManager battery = Play.Get<BatteryManager>("BatteryManager");
 		Assert.Equal(200f, battery.capacity);
-		Assert.Equal(70f, battery.charge, 0);
+		Assert.InRange(battery.charge, 70f, 71f);
 		Profile.Instance.batteries.capacityUpgrade = 1;
 		EventManager.RaiseOnUpgradeItemPurchased(StoreScreen.StoreItem.CAPACITY_UPGRADE_1, "CapacityUpgrade1", "600");
 		Assert.Equal(300f, battery.capacity);

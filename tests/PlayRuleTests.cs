@@ -225,10 +225,16 @@ public class PlayRuleTests
 	}
 
 	[Fact]
-	public void Input_ATouchOnAFixedElementDrivesTheCursorAndAnEmptyBatteryFizzlesIt()
+	public void Input_TouchesOverTheInterfaceAreFilteredOthersDriveTheCursorAndAnEmptyBatteryFizzles()
 	{
 		Player p = Play.Level(1, profile => PlayerPrefs.SetFloat("RECHARGE_RATE_BASE", 0.0f));
 		EnergySource source = Play.Get<EnergySource>("EnergySource");
+		Vector2 overPauseButton = NGUITools.FindCameraForLayer(Scenes.UI_LAYER).WorldToScreenPoint(p.Find("PauseButton").transform.position);
+		p.Touch(TouchPhase.Began, overPauseButton);
+		p.Wait(1.0f);
+		Assert.False(source.powered);
+		p.Touch(TouchPhase.Ended, overPauseButton);
+
 		Vector3 detector = Play.Get<GameElement>("LightDetector").position;
 		p.Press(detector);
 		p.Wait(1.0f);

@@ -87,6 +87,7 @@ namespace UnityEngine
 			{
 				if (c.m_wakeTime <= Time.time && c.m_frame < Time.frameCount) Resume(c);
 			}
+			GUI.drawn.Clear();
 			Send("OnGUI");
 			foreach (Object o in s_destroyQueue.ToList()) Destroy(o, true);
 			s_destroyQueue.Clear();

@@ -79,7 +79,7 @@ namespace UnityEngine
 
 	public static class GUI
 	{
-		/// <summary>Textures drawn by OnGUI since the host last cleared the list.</summary>
+		/// <summary>Textures drawn by OnGUI in the last frame.</summary>
 		public static readonly List<Texture> drawn = new List<Texture>();
 		public static void DrawTexture(Rect position, Texture image) { drawn.Add(image); }
 	}
