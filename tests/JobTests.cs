@@ -108,9 +108,13 @@ public class JobTests
 	}
 
 	[Fact]
-	public void Battery_DrainsWhileFeedingAndAnEmptyBatteryFizzles()
+	public void Battery_DrainsWhileFeedingAnEmptyBatteryFizzlesAndAPackRefillsIt()
 	{
-		Player p = Play.Level(1, profile => PlayerPrefs.SetFloat("RECHARGE_RATE_BASE", 0.0f));
+		Player p = Play.Level(1, profile =>
+		{
+			PlayerPrefs.SetFloat("RECHARGE_RATE_BASE", 0.0f);
+			profile.batteries.rechargePacks = 1;
+		});
 		BatteryManager battery = Play.Get<BatteryManager>("BatteryManager");
 		Vector3 nearDetector = new Vector3(-1, 1, 3);
 		p.Press(nearDetector);
@@ -127,6 +131,10 @@ public class JobTests
 		Assert.Contains("critical", Play.events);
 		Assert.False(Play.Get<EnergySource>("EnergySource").powered);
 		Assert.True(p.Find("RechargeButton/SpritePressed").activeSelf);
+
+		p.Click("RechargeButton");
+		Assert.Equal(battery.capacity, battery.charge);
+		Assert.Equal(0, Profile.Instance.batteries.rechargePacks);
 	}
 
 	[Fact]
