@@ -47,7 +47,7 @@ namespace UnityEngine
 			s_objects.Clear(); s_behaviours.Clear(); s_coroutines.Clear(); s_destroyQueue.Clear();
 			s_scenes.Clear(); s_loads.Clear(); s_posted.Clear(); s_order.Clear();
 			s_loadedLevel = -1; s_loadedLevelName = string.Empty; quit = false;
-			Time.Reset(); Input.Feed(null, null); Application.s_openedURL = null; PlayerPrefs.DeleteAll();
+			Time.Reset(); Input.Feed(null, null); Application.s_openedURL = null; Application.s_quitRequested = false; PlayerPrefs.DeleteAll();
 		}
 
 		/// <summary>Loads a scene now, as the player does with the first scene of the build list.</summary>
@@ -85,7 +85,7 @@ namespace UnityEngine
 			Send("Update");
 			foreach (Coroutine c in s_coroutines.ToList())
 			{
-				if (c.m_wakeTime <= Time.time && c.m_frame < Time.frameCount) Resume(c);
+				if (c.m_wakeTime <= Time.time && c.m_frame < Time.frameCount && s_coroutines.Contains(c)) Resume(c);
 			}
 			GUI.drawn.Clear();
 			Send("OnGUI");
