@@ -11,13 +11,10 @@ namespace UnityEngine
 		public AudioClip clip;
 		public bool loop;
 		public float volume = 1f;
-		public bool isPlaying { get; private set; }
-		/// <summary>Clips started on this source, in order.</summary>
-		public readonly List<AudioClip> played = new List<AudioClip>();
 
-		public void Play() { isPlaying = clip != null; if (clip != null) played.Add(clip); }
-		public void Stop() { isPlaying = false; }
-		public void PlayOneShot(AudioClip clip) { played.Add(clip); }
+		public void Play() { }
+		public void Stop() { }
+		public void PlayOneShot(AudioClip clip) { }
 		public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
 	}
 
@@ -34,9 +31,8 @@ namespace UnityEngine
 
 	public class ParticleSystem : Component
 	{
-		public bool isPlaying { get; private set; }
-		public void Play() { isPlaying = true; }
-		public void Stop() { isPlaying = false; }
+		public void Play() { }
+		public void Stop() { }
 		public void Clear() { }
 	}
 

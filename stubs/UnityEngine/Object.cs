@@ -219,11 +219,8 @@ namespace UnityEngine
 		}
 
 		public Transform root { get { return m_parent == null ? this : m_parent.root; } }
-		public int childCount { get { return m_children.Count; } }
-		public Transform GetChild(int index) { return m_children[index]; }
 		public IEnumerator GetEnumerator() { return m_children.ToList().GetEnumerator(); }
 		public Transform FindChild(string name) { return m_children.FirstOrDefault(c => c.name == name); }
-		public Transform Find(string name) { return FindChild(name); }
 
 		public Vector3 lossyScale
 		{
