@@ -152,7 +152,7 @@ namespace Example
 				.GetComponent<StatsScreen>().m_starSounds = new[] { new AudioClip(), new AudioClip(), new AudioClip() };
 
 			GameObject store = Screen<StoreScreen>(root.transform, "StoreScreen", "Title@MENU_STORE_TITLE", "CoinCounterValue$", "BackButton#", "UtilitiesButton#",
-				"UpgradesButton#", "CoinsButton#", "CoinCounterButton#", "UpgradesTab/CapacityUpgradeMaxLabel", "UpgradesTab/RechargeUpgradeMaxLabel",
+				"UpgradesButton#", "CoinsButton#", "UpgradesTab/CapacityUpgradeMaxLabel", "UpgradesTab/RechargeUpgradeMaxLabel",
 				"UpgradesTab/DischargeUpgradeMaxLabel", "ItemPurchaseConfirmationMessage/ItemImage%", "ItemPurchaseConfirmationMessage/ItemPrice$",
 				"ItemPurchaseConfirmationMessage/ItemTitle$", "ItemPurchaseConfirmationMessage/ItemDescription$", "ItemPurchaseConfirmationMessage/PurchaseBuyButton#",
 				"ItemPurchaseConfirmationMessage/PurchaseGetMoreCoinsButton#", "ItemPurchaseConfirmationMessage/PurchaseCancelButton#",

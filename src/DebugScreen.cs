@@ -49,9 +49,9 @@ public class DebugScreen : MenuScreen {
 		    Profile.Instance.batteries.rechargePacks += 1;
 		}
 		else if (button.name.Contains("UnlockAllButton")) {
-			// Only HIDDEN levels become UNLOCKED; levels in other states are left as they are.
+			// HIDDEN and LOCKED levels become UNLOCKED; levels in other states are left as they are.
 			for (var i = 0; i < Profile.Instance.levels.GetLevelNum(); i++) {
-				if (Profile.Instance.levels.GetLevel(i).state == ProfileLevel.State.HIDDEN)
+				if (Profile.Instance.levels.GetLevel(i).state == ProfileLevel.State.HIDDEN || Profile.Instance.levels.GetLevel(i).state == ProfileLevel.State.LOCKED)
 		            Profile.Instance.levels.GetLevel(i).state = ProfileLevel.State.UNLOCKED;
 			}
 		}

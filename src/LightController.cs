@@ -161,6 +161,8 @@ public class LightController : MonoBehaviour
 	{
 		light.intensity = 0;
 		RenderSettings.ambientLight = Color.black;
+		// Stops Update, so the light stays dark after the level ends.
+		enabled = false;
 	}
 
 	private void OnGameElementActivated(GameElement element)

@@ -129,7 +129,7 @@ public class Profile
 
 	/// <summary>
 	/// Back to a new profile's values; one level per level scene (the first and last scenes are not
-	/// levels).
+	/// levels). Resetting the loaded profile tells its listeners; building a new one doesn't.
 	/// </summary>
 	public void Reset()
 	{
@@ -138,6 +138,11 @@ public class Profile
 		batteries = new ProfileBatteries();
 		lightningStorms = new ProfileLightningStorms();
 		levels = new ProfileLevels(Mathf.Max(Application.levelCount - 2, 0));
+
+		if (m_instance == this)
+		{
+			EventManager.RaiseOnResetProfileWasCalled();
+		}
 	}
 
 	public void Save()

@@ -342,9 +342,12 @@ public class StatsScreen : MenuScreen {
 			// This must run before UpdtaeProfile. It checks that the level is still UNLOCKED, and
 			// UpdtaeProfile moves an UNLOCKED level to COMPLETED.
 			m_showWorldCompleted = WasWorldCompleted();
+			UpdtaeProfile();
 		}
-		
-		UpdtaeProfile();
+		else {
+			// Shown again (back from the store): the reward is already in the balance.
+			m_coinsInitial -= m_coinsEarned;
+		}
 		// A non-empty param plays the full animation. Null or empty jumps straight to DONE, which
 		// shows the final values and never raises the animation-finished event.
 		SetState(param != null && param.Length > 0 ? State.INITIAL : State.DONE);

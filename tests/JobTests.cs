@@ -56,6 +56,9 @@ public class JobTests
 		Assert.Equal("http://www.gamestudio.example", Application.openedURL);
 		p.Key(KeyCode.Escape);
 		Assert.Equal("SettingsScreen", p.screen.name);
+		p.Click("CoinCounterButton");
+		p.Key(KeyCode.Escape);
+		Assert.Equal("SettingsScreen", p.screen.name);
 
 		foreach (UILabel label in Object.FindObjectOfType<MenuManager>().GetComponentsInChildren<UILabel>(true).Where(l => l.GetComponent<MenuLocalization>()))
 		{
@@ -168,6 +171,13 @@ public class JobTests
 		Assert.Equal(ProfileLevel.State.COMPLETED, Profile.Instance.levels.GetLevel(0).state);
 		Assert.Equal(ProfileLevel.State.UNLOCKED, Profile.Instance.levels.GetLevel(1).state);
 
+		p.Click("CoinCounterButton");
+		p.Click("BackButton");
+		Assert.Equal("+80", p.Label("CoinsEarnedValue"));
+		Assert.Equal("80", p.Label("CoinCounterValue"));
+		Assert.Equal(80, Profile.Instance.player.coins);
+		Assert.Equal(ProfileLevel.State.COMPLETED, Profile.Instance.levels.GetLevel(0).state);
+
 		p.Click("NextButton");
 		p.Until(() => Application.loadedLevel == 2);
 		Assert.Equal("GameScreen", p.screen.name);
@@ -231,6 +241,9 @@ public class JobTests
 		Assert.Equal(3, Object.FindObjectOfType<Level>().edges.Count);
 		Assert.True(lines[0].drawnPoints > 0);
 		p.Lift(Play.SOURCE);
+		p.Until(() => Play.events.Contains("ended"));
+		p.Frame();
+		Assert.Equal(0.0f, light.intensity);
 	}
 
 	[Fact]
@@ -274,8 +287,12 @@ public class JobTests
 		Play.ForgetProfile();
 		Assert.Equal(77, Profile.Instance.player.coins);
 
+		BatteryManager battery = Play.Get<BatteryManager>("BatteryManager");
+		battery.charge = 80.0f;
+
 		p.menu.SetScreen("DebugScreen");
 		p.Click("ResetButton");
+		Assert.Equal(100.0f, battery.charge);
 		Play.ForgetProfile();
 		Assert.Equal(0, Profile.Instance.player.coins);
 	}

@@ -61,7 +61,8 @@ public class MenuRuleTests
 		Assert.Equal(1.0f, Time.timeScale);
 
 		Play.events.Clear();
-		p.Click("PauseButton");
+		p.Key(KeyCode.Escape);
+		Assert.Equal("PauseScreen", p.screen.name);
 		p.Click("ResetButton");
 		p.Until(() => Play.events.Contains("started") && p.Find("PauseButton").activeInHierarchy);
 		Assert.Equal(1, Application.loadedLevel);
@@ -76,7 +77,7 @@ public class MenuRuleTests
 	[Fact]
 	public void DebugScreen_ChangesTheProfileAndTheBattery()
 	{
-		Player p = Play.MainMenu(profile => profile.levels.GetLevel(1).state = ProfileLevel.State.HIDDEN);
+		Player p = Play.MainMenu(profile => profile.levels.GetLevel(0).state = ProfileLevel.State.HIDDEN);
 		p.menu.SetScreen("DebugScreen");
 		Assert.StartsWith("v. 1.3.37", p.Label("Info"));
 		p.Click("AddCoinsButton");
@@ -90,6 +91,7 @@ public class MenuRuleTests
 		Assert.Equal(600, Profile.Instance.player.coins);
 		Assert.Equal(1, Profile.Instance.lightningStorms.count);
 		Assert.Equal(1, Profile.Instance.batteries.rechargePacks);
+		Assert.Equal(ProfileLevel.State.UNLOCKED, Profile.Instance.levels.GetLevel(0).state);
 		Assert.Equal(ProfileLevel.State.UNLOCKED, Profile.Instance.levels.GetLevel(1).state);
 		Assert.Equal(BatteryManager.UnlimitedBatteryState.UNLIMITED_BATTERY_TIME_RESTRICTED, Profile.Instance.batteries.unlimitedBatteryState);
 		Assert.Equal(TimeSpan.FromHours(1), expires - Profile.Instance.batteries.timeUnlimitedBatteryExpires);
@@ -221,6 +223,7 @@ public class MenuRuleTests
 		p.Click("CoinCounterButton");
 		p.Frame();
 		Assert.Equal("0.99", p.Label("CoinPack1Button/PriceLabel"));
+		Assert.Null(p.Find("CoinCounterButton"));
 		p.Click("CoinPack1Button");
 		p.Frame();
 		Assert.Equal("Transaction failed", p.Label("MessageTitleLabel"));

@@ -288,9 +288,10 @@ namespace UnityEngine
 
 		static void Send(string message)
 		{
-			foreach (MonoBehaviour b in Ordered().ToList())
+			// A behaviour that becomes live during the pass gets its first call in the next frame.
+			foreach (MonoBehaviour b in Ordered().Where(b => b.m_started && Live(b)).ToList())
 			{
-				if (b.m_started && Live(b)) Call(b, message);
+				if (Live(b)) Call(b, message);
 			}
 		}
 
