@@ -93,7 +93,10 @@ public class CriticalEnergyMessage: MonoBehaviour
 				// skipped and the banner leaves at once.
 				if (m_batteryRechargePackUsed) 
 				{
-					SetAnimationHeight(1.0f);
+					if (m_containter)
+					{
+						SetAnimationHeight(1.0f);
+					}
 					SetState(State.DISAPPEARING);
 				}
 				else

@@ -308,7 +308,7 @@ public class EnergySource : Node
 
 			// A fence hit adds a dummy node at the hit point, so the link ends at the fence, and
 			// does not count as finding an exclusive.
-			if (Physics.Raycast(position, node.position - position, out hitInfo, m_radius, 1 << m_faradayFenceLayer))
+			if (Physics.Raycast(position, node.position - position, out hitInfo, Mathf.Min(m_radius, (node.position - position).magnitude), 1 << m_faradayFenceLayer))
 			{
 				m_neighbors.Add(GetDummyNode(hitInfo.point));
 			}

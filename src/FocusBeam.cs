@@ -78,7 +78,7 @@ public class FocusBeam : GameElement
 		m_targetNode.transform.position = m_turret.position + m_turret.forward * BEAM_MAX_LENGTH;
 		m_barrelNode.connected = false;
 		m_groupedNodes.Add(m_barrelNode);
-		float beamMaxLength = float.PositiveInfinity;
+		float beamMaxLength = BEAM_MAX_LENGTH;
 		RaycastHit hit;
 
 		// Only the Faraday fence layer stops the beam here; the hit distance limits the node casts

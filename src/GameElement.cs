@@ -218,7 +218,7 @@ public class GameElement : Node
 				
 				if (Physics.Raycast (point, Vector3.down, out hit, Mathf.Infinity, (1 << m_floorLayer) | (1 << m_gameElementsVisualLayer) | (1 << m_faradayFenceLayer)))
 				{
-					if (hit.collider.gameObject.layer != m_floorLayer && hit.collider.transform.parent != gameObject)
+					if (hit.collider.gameObject.layer != m_floorLayer && hit.collider.transform.parent != transform)
 					{
 						Gizmos.color = Color.red;
 					}
@@ -513,7 +513,7 @@ public class GameElement : Node
 			if (node.id != id && !node.excluded && node.exclusive && !ignoredNodes.Contains (node))
 			{
 				// Raycast from this node to the neighbor, do we hit a fence?
-				if (Physics.Raycast (position, node.position - position, out raycastHit, m_radius, (1 << m_faradayFenceLayer)))
+				if (Physics.Raycast (position, node.position - position, out raycastHit, Mathf.Min (m_radius, (node.position - position).magnitude), (1 << m_faradayFenceLayer)))
 				{
 					// A shielded link ends at the fence hit point, so the chain is drawn up to the
 					// fence. This can add null once all 16 dummy nodes are taken.
@@ -565,6 +565,13 @@ public class GameElement : Node
 		// always finish before another lift starts.
 		if (mobile && m_state != State.RELEASED && m_state != State.RESTORING_TO_VALID)
 		{
+			// A powered element goes off as it is lifted: its hum stops and it is reported off.
+			if (m_state == State.POWER_ON || m_state == State.TURNING_OFF)
+			{
+				audio.Stop ();
+				EventManager.RaiseOnGameElementDeactivated (this);
+			}
+			
 			SetState (State.GRABBED);
 			
 			return true;

@@ -229,6 +229,12 @@ public class GameScreen : MenuScreen
         // operate outside of the state machine
         if (UnityEngine.Input.GetKeyDown(KeyCode.Escape) && m_pauseButton.activeSelf)
         {
+            // stop the level music, as the pause button does
+            if (m_musicManager)
+            {
+                m_musicManager.Play(MusicManager.Track.NONE);
+            }
+
             UnityEngine.Time.timeScale = 0.0f;
             m_menuManager.SetScreen("PauseScreen");
             EventManager.RaiseOnGamePaused();
@@ -853,8 +859,8 @@ public class GameScreen : MenuScreen
             m_chargeIndicator.fillNormal.alpha = m_displayedChargeValue >= 20.0f ? 1.0f : 0.0f;
             m_chargeIndicator.fillLow.alpha = m_displayedChargeValue < 20.0f && m_displayedChargeValue >= 5.0f ? 1.0f : 0.0f;
             m_chargeIndicator.fillCritical.alpha = m_displayedChargeValue < 5.0f ? 1.0f : 0.0f;
-            // The blink overlay alpha swings between 0.5 and 1.5, at 5 rad/s of game time.
-            m_chargeIndicator.fillCriticalBlink.alpha = m_displayedChargeValue < 5.0f ? 1.0f + (Mathf.Sin(5.0f * Time.time) / 2.0f) : 0.0f;
+            // The blink overlay alpha swings between 0 and 1, at 5 rad/s of game time.
+            m_chargeIndicator.fillCriticalBlink.alpha = m_displayedChargeValue < 5.0f ? 0.5f + (Mathf.Sin(5.0f * Time.time) / 2.0f) : 0.0f;
             // While the flash animation runs it owns the critical background alpha, so it must not
             // be overwritten here.
             if (!m_criticalEnergyFlashAnimationActive)

@@ -101,6 +101,11 @@ public class Level : Graph
 		SoundManager.Instance.ReleaseEffectSource(audio);
 	}
 
+	public void OnDestroy()
+	{
+		m_stats.Release();
+	}
+
 	public void Reset()
 	{
 	}

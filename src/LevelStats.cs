@@ -30,7 +30,11 @@ public class LevelStats
 		EventManager.OnGameElementReleased += OnGameElementReleased;
 	}
 
-	~LevelStats()
+	/// <summary>
+	/// Called by its level when the level is destroyed; until then the static events keep the
+	/// stats alive and listening.
+	/// </summary>
+	public void Release()
 	{
 		EventManager.OnLevelStarted -= OnLevelStarted;
 		EventManager.OnLevelWon -= OnLevelWon;

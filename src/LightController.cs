@@ -230,6 +230,8 @@ public class LightController : MonoBehaviour
 				m_colorTarget = m_colorNormal;
 				break;
 			case State.BROKEN_LIGHT_BULB:
+				// Ends a fade-in cut short by a broken bulb at its ambient target.
+				RenderSettings.ambientLight = m_colorAmbient;
 				m_colorTarget = m_colorBrokenLightBulb;
 				break;
 			case State.WIN:

@@ -30,8 +30,7 @@ public class MenuSubScreen : MonoBehaviour {
             uiml.functionName = "OnClick";
         }
         List<MonoBehaviour> anchoredList = new List<MonoBehaviour>();
-        // Only the first UIAnchor found is disabled; with none, the null entry throws on enabled.
-        anchoredList.Add(GetComponentInChildren<UIAnchor>());
+        anchoredList.AddRange(GetComponentsInChildren<UIAnchor>());
         foreach (var item in anchoredList) {
             item.enabled = false;
         }

@@ -157,8 +157,8 @@ public class Profile
 			writer.WriteStartElement("profile");
 
 			writer.WriteStartElement("settings");
-			writer.WriteElementString("effectsVolume", settings.effectsVolume.ToString());
-			writer.WriteElementString("musicVolume", settings.musicVolume.ToString());
+			writer.WriteElementString("effectsVolume", settings.effectsVolume.ToString(System.Globalization.CultureInfo.InvariantCulture));
+			writer.WriteElementString("musicVolume", settings.musicVolume.ToString(System.Globalization.CultureInfo.InvariantCulture));
 			writer.WriteEndElement();
 
 			writer.WriteStartElement("player");
@@ -170,7 +170,7 @@ public class Profile
 			writer.WriteEndElement();
 
 			writer.WriteStartElement("batteries");
-			writer.WriteElementString("charge", batteries.charge.ToString());
+			writer.WriteElementString("charge", batteries.charge.ToString(System.Globalization.CultureInfo.InvariantCulture));
 			writer.WriteElementString("lastUpdate", batteries.lastUpdate.ToString("o"));
 			writer.WriteElementString("capacityUpgrade", batteries.capacityUpgrade.ToString());
 			writer.WriteElementString("rechargeUpgrade", batteries.rechargeUpgrade.ToString());

@@ -400,6 +400,7 @@ public class StatsScreen : MenuScreen {
 		// down is the next level.
 		ProfileLevel level = Profile.Instance.levels.GetLevel(Application.loadedLevel - 1);
 		if(level == null) {
+			m_coinsEarned = 0;
 			return;
 		}
 		

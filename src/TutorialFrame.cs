@@ -10,7 +10,7 @@ public class TutorialFrame : MonoBehaviour {
 	
 	/// <summary>
 	/// Update moves INITIAL to HIDDEN on the next frame, so a level load or reset also hides the
-	/// arrow through SetState.
+	/// panel and the arrow through SetState.
 	/// </summary>
 	private enum State {
 		INITIAL,
@@ -82,9 +82,9 @@ public class TutorialFrame : MonoBehaviour {
 		m_button = m_containter.GetComponentsInChildren<UIImageButton>(true)[0];
 		m_arrow = m_containter.transform.FindChild("TutorialArrow").gameObject;
 
-		// An empty text ID leaves the label text empty when the frame appears.
+		// An empty or unknown text ID leaves the label text empty when the frame appears.
 		if(m_textID != null && m_textID.Length > 0) {
-			m_text = StringManager.Instance.GetString(m_textID);
+			m_text = StringManager.Instance.GetString(m_textID) ?? string.Empty;
 
 			m_text = m_text.Replace("{", "[" + NGUITools.EncodeColor(TEXT_HIGHLIGHT_COLOR) + "]");
 			m_text = m_text.Replace("}", "[-]");
@@ -280,6 +280,10 @@ public class TutorialFrame : MonoBehaviour {
 			}
 			break;
 		case State.HIDDEN:
+			if(m_containter) {
+				SetAnimationHeight(0.0f);
+			}
+
 			if(m_arrow) {
 				NGUITools.SetActive(m_arrow, false);
 			}

@@ -186,7 +186,11 @@ public class TutorialMessage : MonoBehaviour {
 
 	// Abort the tutorial (through a trigger)
 	public void Abort(TutorialTriggerBase trigger) {
-		// Aborts from any state, even before showing; Reset cannot undo it.
+		// Aborts from any state, even before showing; Reset cannot undo it. A message aborted
+		// while SHOWING gives back the camera it locked.
+		if(m_state == State.SHOWING && m_lockCamera) {
+			m_camera.locked = false;
+		}
 		SetState(State.DISABLED);
 		EventManager.RaiseOnTutorialMessageAborted(this);
 	}
@@ -326,8 +330,7 @@ public class TutorialMessage : MonoBehaviour {
 			}
 		
 			if(m_lockCamera) {
-				// Unlocks only if this message locked the camera; an abort while SHOWING leaves
-				// the camera locked.
+				// Unlocks only if this message locked the camera.
 				m_camera.locked = false;
 			}
 			

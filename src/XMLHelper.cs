@@ -1,11 +1,12 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 
 public class XMLHelper
 {
 	/// <summary>
-	/// Reads from a file path; the reader is not closed here.
+	/// Reads from a file path; the reader is closed once the document is loaded.
 	/// </summary>
 	public static XmlDocument Load(string filename)
 	{
@@ -14,8 +15,10 @@ public class XMLHelper
 		settings.IgnoreComments = true;
 		settings.IgnoreWhitespace = true;
 
-		XmlReader reader = XmlReader.Create(filename, settings);
-		document.Load(reader);
+		using (XmlReader reader = XmlReader.Create(filename, settings))
+		{
+			document.Load(reader);
+		}
 		return document;
 	}
 	
@@ -55,9 +58,9 @@ public class XMLHelper
 	
 	public static float GetAttributeFloat(XmlNode node, string name, float defaultValue = 0.0f)
 	{
-		// float.Parse uses the current culture, so decimal separators depend on the device locale.
+		// Numbers use a dot for decimals whatever the device locale.
 		if(node != null && node.Attributes[name] != null)
-			return float.Parse(node.Attributes[name].Value);
+			return float.Parse(node.Attributes[name].Value, CultureInfo.InvariantCulture);
 		
 		return defaultValue;
 	}
@@ -86,7 +89,7 @@ public class XMLHelper
 			string[] args = node.Attributes[name].Value.Split(","[0]);
 			
 			if(args.Length == 2)
-				return new Vector2(float.Parse(args[0]), float.Parse(args[1]));
+				return new Vector2(float.Parse(args[0], CultureInfo.InvariantCulture), float.Parse(args[1], CultureInfo.InvariantCulture));
 			
 			return defaultValue;
 		}
@@ -101,7 +104,7 @@ public class XMLHelper
 			string[] args = node.Attributes[name].Value.Split(","[0]);
 			
 			if(args.Length == 3)
-				return new Vector3(float.Parse(args[0]), float.Parse(args[1]), float.Parse(args[2]));
+				return new Vector3(float.Parse(args[0], CultureInfo.InvariantCulture), float.Parse(args[1], CultureInfo.InvariantCulture), float.Parse(args[2], CultureInfo.InvariantCulture));
 			
 			return defaultValue;
 		}
@@ -115,12 +118,11 @@ public class XMLHelper
 		{
 			string[] args = node.Attributes[name].Value.Split(","[0]);
 			
-			// Components are parsed as integers and passed to Color unscaled, so "255,0,0" gives
-			// values far above 1, not red.
+			// Components run from 0 to 255, so "255,0,0" gives red.
 			if(args.Length == 3)
-				return new Color(int.Parse(args[0]), int.Parse(args[1]), int.Parse(args[2]));
+				return new Color(float.Parse(args[0], CultureInfo.InvariantCulture) / 255.0f, float.Parse(args[1], CultureInfo.InvariantCulture) / 255.0f, float.Parse(args[2], CultureInfo.InvariantCulture) / 255.0f);
 			else if(args.Length == 4)
-				return new Color(int.Parse(args[0]), int.Parse(args[1]), int.Parse(args[2]), int.Parse(args[3]));
+				return new Color(float.Parse(args[0], CultureInfo.InvariantCulture) / 255.0f, float.Parse(args[1], CultureInfo.InvariantCulture) / 255.0f, float.Parse(args[2], CultureInfo.InvariantCulture) / 255.0f, float.Parse(args[3], CultureInfo.InvariantCulture) / 255.0f);
 			
 			return defaultValue;
 		}
@@ -144,7 +146,7 @@ public class XMLHelper
 		XmlNode child = null;
 		
 		if(node != null && (child = node.SelectSingleNode(name)) != null)
-			return float.Parse(child.InnerText);
+			return float.Parse(child.InnerText, CultureInfo.InvariantCulture);
 		
 		return defaultValue;
 	}
@@ -176,7 +178,7 @@ public class XMLHelper
 			string[] args = child.InnerText.Split(","[0]);
 			
 			if(args.Length == 2)
-				return new Vector2(float.Parse(args[0]), float.Parse(args[1]));
+				return new Vector2(float.Parse(args[0], CultureInfo.InvariantCulture), float.Parse(args[1], CultureInfo.InvariantCulture));
 		
 			return defaultValue;
 		}
@@ -193,7 +195,7 @@ public class XMLHelper
 			string[] args = child.InnerText.Split(","[0]);
 			
 			if(args.Length == 3)
-				return new Vector3(float.Parse(args[0]), float.Parse(args[1]), float.Parse(args[2]));
+				return new Vector3(float.Parse(args[0], CultureInfo.InvariantCulture), float.Parse(args[1], CultureInfo.InvariantCulture), float.Parse(args[2], CultureInfo.InvariantCulture));
 			
 			return defaultValue;
 		}
@@ -210,9 +212,9 @@ public class XMLHelper
 			string[] args = child.InnerText.Split(","[0]);
 			
 			if(args.Length == 3)
-				return new Color(int.Parse(args[0]), int.Parse(args[1]), int.Parse(args[2]));
+				return new Color(float.Parse(args[0], CultureInfo.InvariantCulture) / 255.0f, float.Parse(args[1], CultureInfo.InvariantCulture) / 255.0f, float.Parse(args[2], CultureInfo.InvariantCulture) / 255.0f);
 			else if(args.Length == 4)
-				return new Color(int.Parse(args[0]), int.Parse(args[1]), int.Parse(args[2]), int.Parse(args[3]));
+				return new Color(float.Parse(args[0], CultureInfo.InvariantCulture) / 255.0f, float.Parse(args[1], CultureInfo.InvariantCulture) / 255.0f, float.Parse(args[2], CultureInfo.InvariantCulture) / 255.0f, float.Parse(args[3], CultureInfo.InvariantCulture) / 255.0f);
 			
 			return defaultValue;
 		}

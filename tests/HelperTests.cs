@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -59,7 +60,11 @@ public class HelperTests
 		profile.batteries.unlimitedBatteryState = BatteryManager.UnlimitedBatteryState.UNLIMITED_BATTERY_TIME_RESTRICTED;
 		profile.batteries.timeUnlimitedBatteryExpires = expires;
 		profile.settings.effectsVolume = 0.0f;
+		// The file reads the same whatever the device locale.
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 		profile.Save();
+		CultureInfo.CurrentCulture = culture;
 
 		Play.ForgetProfile();
 		profile = Profile.Instance;
@@ -105,8 +110,11 @@ public class HelperTests
 	public void XMLHelper_ReadsValuesAndFallsBackOnMissingOrMalformedOnes()
 	{
 		string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xml");
-		File.WriteAllText(file, "<root size=\"3\" pos=\"1,2\" on=\"true\"><!-- note --><speed>2.5</speed><at>1,2,3</at><tint>255,0,0</tint></root>");
+		File.WriteAllText(file, "<root size=\"3\" pos=\"1,2\" on=\"true\" hue=\"0,127.5,255\"><!-- note --><speed>2.5</speed><at>1,2,3</at><tint>255,0,0</tint></root>");
 		XmlNode root = XMLHelper.Load(file).DocumentElement;
+		// Data files use dot decimals, also on a device whose locale writes a comma.
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 
 		Assert.Equal(3, XMLHelper.GetAttributeInt(root, "size"));
 		Assert.Equal(7, XMLHelper.GetAttributeInt(root, "missing", 7));
@@ -114,9 +122,11 @@ public class HelperTests
 		Assert.Equal(new Vector3(9, 9, 9), XMLHelper.GetAttributeVector3(root, "pos", new Vector3(9, 9, 9)));
 		Assert.Equal(2.5f, XMLHelper.GetChildFloat(root, "speed"));
 		Assert.Equal(new Vector3(1, 2, 3), XMLHelper.GetChildVector3(root, "at"));
-		Assert.Equal(255.0f, XMLHelper.GetChildColor(root, "tint").r);
+		Assert.Equal(Color.red, XMLHelper.GetChildColor(root, "tint"));
+		Assert.Equal(new Color(0, 0.5f, 1), XMLHelper.GetAttributeColor(root, "hue"));
 		Assert.Equal("none", XMLHelper.GetChildString(root, "missing", "none"));
 		Assert.Equal(3, root.ChildNodes.Count);
+		CultureInfo.CurrentCulture = culture;
 	}
 
 	[Fact]

@@ -178,9 +178,13 @@ public class JobTests
 		Assert.Equal(80, Profile.Instance.player.coins);
 		Assert.Equal(ProfileLevel.State.COMPLETED, Profile.Instance.levels.GetLevel(0).state);
 
+		LevelStats stats = Object.FindObjectOfType<Level>().stats;
 		p.Click("NextButton");
 		p.Until(() => Application.loadedLevel == 2);
 		Assert.Equal("GameScreen", p.screen.name);
+		// The finished level's stats stop listening once it is gone.
+		p.Until(() => Play.events.Count(e => e == "started") == 2);
+		Assert.True(stats.completed);
 	}
 
 	[Fact]

@@ -29,6 +29,22 @@ public class MenuRuleTests
 		menu.SetScreen("CreditsScreen", null, true);
 		menu.Back();
 		Assert.Equal("CreditsScreen", p.screen.name);
+
+		// A sub-screen registers with its screen and starts hidden, with every anchor under it
+		// disabled, or with none.
+		GameObject[] subs = { Scenes.Make("Sub1", p.screen.transform), Scenes.Make("Sub2", p.screen.transform) };
+		UIAnchor[] anchors = { Scenes.Make("Anchor1", subs[0].transform).AddComponent<UIAnchor>(), Scenes.Make("Anchor2", subs[0].transform).AddComponent<UIAnchor>() };
+		foreach (GameObject sub in subs)
+		{
+			sub.SetActive(false);
+			sub.AddComponent<UIDraggablePanel>();
+			sub.AddComponent<MenuSubScreen>().m_parentScreen = p.screen;
+			sub.SetActive(true);
+			Assert.False(sub.activeSelf);
+		}
+		Assert.All(anchors, anchor => Assert.False(anchor.enabled));
+		p.screen.Show();
+		Assert.All(subs, sub => Assert.True(sub.activeSelf));
 	}
 
 	[Fact]

@@ -75,6 +75,24 @@ public class PlayRuleTests
 		Node end = Assert.Single(source.neighbors);
 		Assert.Equal("DummyNode", end.name);
 		Assert.Equal(-2.1f, end.position.x, 3);
+
+		// A fence behind an exclusive node, still within the radius, doesn't shield it.
+		p = Play.Level(1, null, () =>
+		{
+			Scenes.Element<GameElement>("Exclusive1", GameElementType.CONDUCTOR, new Vector3(-4, 1, -3), 8f).m_exclusive = true;
+			Scenes.Element<GameElement>("Exclusive2", GameElementType.CONDUCTOR, new Vector3(1.5f, 1, -3), 0f).m_exclusive = true;
+			GameObject fence = Scenes.Make("Fence", null, 12);
+			fence.transform.position = new Vector3(-4, 1, -4.5f);
+			fence.AddComponent<BoxCollider>().size = new Vector3(2, 2, 0.2f);
+			fence = Scenes.Make("Fence", null, 12);
+			fence.transform.position = new Vector3(2.5f, 1, -3);
+			fence.AddComponent<BoxCollider>().size = new Vector3(0.2f, 2, 2);
+		});
+		p.Press(Play.SOURCE);
+		p.Wait(1.5f);
+		GameElement exclusive = Play.Get<GameElement>("Exclusive1");
+		Assert.True(exclusive.powered);
+		Assert.Contains(Play.Get<GameElement>("Exclusive2"), exclusive.neighbors);
 	}
 
 	[Fact]
@@ -151,6 +169,13 @@ public class PlayRuleTests
 		Play.HoldCursor(p, () => Play.Get<GameElement>("LightBulb").powered && Play.Get<GameElement>("BrokenBulb").powered);
 		Assert.Equal(Color.red, Object.FindObjectOfType<Light>().color);
 		Assert.DoesNotContain("won", Play.events);
+
+		// Lifting a broken bulb that the cursor alone powered turns it off, so the light leaves red.
+		p = Play.Level(1, null, () => Scenes.Element<GameElement>("BrokenBulb", GameElementType.BROKEN_LIGHT_BULB, new Vector3(-4, 1, 3), 0f).m_mobile = true);
+		Play.HoldCursor(p, () => Play.Get<GameElement>("BrokenBulb").powered);
+		p.Drag(Play.Get<GameElement>("BrokenBulb").position, new Vector3(-4, 1, 6));
+		p.Wait(1.0f);
+		Assert.NotEqual(Color.red, Object.FindObjectOfType<Light>().color);
 	}
 
 	[Fact]
@@ -276,5 +301,18 @@ public class PlayRuleTests
 		EventManager.RaiseOnLevelStarted(null);
 		Host.Step(0.6f);
 		Assert.DoesNotContain("tutorial shown", Play.events);
+
+		// A message that locked the camera gives it back when aborted while showing.
+		Player p = Play.Level(1, null, () =>
+		{
+			TutorialMessage locking = Object.FindObjectOfType<TutorialMessage>();
+			locking.m_lockCamera = true;
+			Scenes.Make("AbortTriggers", locking.transform).AddComponent<TutorialTriggerGameElementGrabbed>().m_gameElement = Play.Get<GameElement>("Conductor");
+		});
+		CameraController camera = Object.FindObjectOfType<CameraController>();
+		Assert.True(camera.locked);
+		p.Drag(Play.Get<GameElement>("Conductor").position, Play.DROP);
+		Assert.Contains("tutorial aborted", Play.events);
+		Assert.False(camera.locked);
 	}
 }
