@@ -278,9 +278,9 @@ public class AnalyticsManager : MonoBehaviour {
 		string rangeSting = string.Empty;
 		
 		// Charge of 5 or less is CRITICAL and 6 to 20 is LOW; both bounds are inclusive.
-		if(Profile.Instance.batteries.charge<=5)
+		if(Profile.Instance.batteries.charge<=BatteryManager.CRITICAL_CHARGE_THRESHOLD)
 			rangeSting = "CRITICAL";										
-		else if(Profile.Instance.batteries.charge <= 20)					
+		else if(Profile.Instance.batteries.charge <= BatteryManager.LOW_CHARGE_THRESHOLD)					
 			rangeSting = "LOW";										
 		else
 			rangeSting = "NORMAL";

@@ -149,7 +149,7 @@ public class BatteryManager : MonoBehaviour
             case 1:
                 // These return percentage bonuses over base for levels 1..3; any other level gives
                 // 0.
-                returnValue = (int)m_dataManager.GetFloat("CAPACITY_UPGRADE_1_PERCENT", LOW_CHARGE_THRESHOLD);
+                returnValue = (int)m_dataManager.GetFloat("CAPACITY_UPGRADE_1_PERCENT", 20);
                 break;
             case 2:
                 returnValue = (int)m_dataManager.GetFloat("CAPACITY_UPGRADE_2_PERCENT", 60);
@@ -177,7 +177,7 @@ public class BatteryManager : MonoBehaviour
                 returnValue = (int)m_dataManager.GetFloat("RECHARGE_RATE_LEVEL_1", 10);
                 break;
             case 2:
-                returnValue = (int)m_dataManager.GetFloat("RECHARGE_RATE_LEVEL_2", LOW_CHARGE_THRESHOLD);
+                returnValue = (int)m_dataManager.GetFloat("RECHARGE_RATE_LEVEL_2", 20);
                 break;
             case 3:
                 returnValue = (int)m_dataManager.GetFloat("RECHARGE_RATE_LEVEL_3", 30);
@@ -202,7 +202,7 @@ public class BatteryManager : MonoBehaviour
                 returnValue = (int)m_dataManager.GetFloat("DISCHARGE_RATE_LEVEL_1", 10);
                 break;
             case 2:
-                returnValue = (int)m_dataManager.GetFloat("DISCHARGE_RATE_LEVEL_2", LOW_CHARGE_THRESHOLD);
+                returnValue = (int)m_dataManager.GetFloat("DISCHARGE_RATE_LEVEL_2", 20);
                 break;
             case 3:
                 returnValue = (int)m_dataManager.GetFloat("DISCHARGE_RATE_LEVEL_3", 30);

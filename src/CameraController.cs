@@ -459,7 +459,7 @@ public class CameraController : MonoBehaviour
 		
 		if (!GeometryUtility.TestPlanesAABB(m_frustum, 
 											new Bounds(m_zoomTransform.position, 
-													   Vector3.one * AUTO_PAN_THRESHOLD_X))) 
+													   Vector3.one * 0.1f))) 
 		{
 			m_panTransform.position += v;
 		}
@@ -485,7 +485,7 @@ public class CameraController : MonoBehaviour
 				
 		if (!GeometryUtility.TestPlanesAABB(m_frustum, 	
 											new Bounds(m_zoomTransform.position, 
-													   Vector3.one * AUTO_PAN_THRESHOLD_X)))
+													   Vector3.one * 0.1f)))
 		{
 			// Rather than undoing the zoom, moves the pan root so the zoom transform sits on the
 			// nearest frustum edge.

@@ -9,7 +9,7 @@ public class CreditsScreen : MenuScreen {
     public override void Start () {
 		// Sets the label before base.Start hides the screen; throws if VersionLabel is missing.
 		UILabel label = Utils.FindTransform(transform, "VersionLabel", false).gameObject.GetComponent<UILabel>();
-		label.text = "1.3.37";
+		label.text = Game.VERSION;
         base.Start();
 	}
 

@@ -21,7 +21,7 @@ public class DebugScreen : MenuScreen {
 		string platform = Application.platform.ToString();
 		Level level = FindObjectOfType(typeof(Level)) as Level;
 		UILabel infoLabel = Utils.FindGameObject(transform, "Info", false).GetComponent<UILabel>();
-		infoLabel.text = string.Format("v. {0} :: {1} ({2}) :: {3}", "1.3.37", Application.loadedLevelName, level ? level.id : "-", platform);
+		infoLabel.text = string.Format("v. {0} :: {1} ({2}) :: {3}", Game.VERSION, Application.loadedLevelName, level ? level.id : "-", platform);
 	}
 
 	public override void OnClick(UnityEngine.GameObject button) {

@@ -258,7 +258,7 @@ public class GameElement : Node
 		if (m_shadow && m_mobile)
 		{
 			// The shadow follows x and z but stays just above the floor at y = 0.01.
-			m_shadow.position = new Vector3 (transform.position.x, FLOAT_MOVEMENT_THRESHOLD, transform.position.z);
+			m_shadow.position = new Vector3 (transform.position.x, 0.01f, transform.position.z);
 		}
 		
 		switch (m_state)

@@ -361,13 +361,13 @@ public class GameScreen : MenuScreen
         // Places the low mark at a charge of 20 out of capacity, measured up from the bottom of
         // the fill sprite (its position is its centre, so half the height is subtracted first).
         // With capacity 100 and height 200, the mark sits 100 - 40 = 60 below the centre.
-        markLocalPos.y -= ((m_chargeIndicator.fillNormal.transform.localScale.y / 2.0f) - (m_chargeIndicator.fillNormal.transform.localScale.y * (20.0f / m_batteryManager.capacity)));
+        markLocalPos.y -= ((m_chargeIndicator.fillNormal.transform.localScale.y / 2.0f) - (m_chargeIndicator.fillNormal.transform.localScale.y * (BatteryManager.LOW_CHARGE_THRESHOLD / m_batteryManager.capacity)));
         m_chargeIndicator.markLow.transform.localPosition = markLocalPos;
         markLocalPos = m_chargeIndicator.fillNormal.transform.localPosition;
         // Same placement for the critical mark at a charge of 5. With capacity 100 and height 200,
         // the mark sits 100 - 10 = 90 below the centre. Both marks divide by capacity, so a
         // capacity of zero gives a division by zero here.
-        markLocalPos.y -= ((m_chargeIndicator.fillNormal.transform.localScale.y / 2.0f) - (m_chargeIndicator.fillNormal.transform.localScale.y * (5.0f / m_batteryManager.capacity))); 
+        markLocalPos.y -= ((m_chargeIndicator.fillNormal.transform.localScale.y / 2.0f) - (m_chargeIndicator.fillNormal.transform.localScale.y * (BatteryManager.CRITICAL_CHARGE_THRESHOLD / m_batteryManager.capacity))); 
         m_chargeIndicator.markCritical.transform.localPosition = markLocalPos;
 
         UpdateChargeIndicator();
@@ -856,16 +856,16 @@ public class GameScreen : MenuScreen
             m_chargeIndicator.fillCriticalBlink.fillAmount = fillCurrent;
 
             // update bg and fill alpha (whether the meter will blink)
-            m_chargeIndicator.fillNormal.alpha = m_displayedChargeValue >= 20.0f ? 1.0f : 0.0f;
-            m_chargeIndicator.fillLow.alpha = m_displayedChargeValue < 20.0f && m_displayedChargeValue >= 5.0f ? 1.0f : 0.0f;
-            m_chargeIndicator.fillCritical.alpha = m_displayedChargeValue < 5.0f ? 1.0f : 0.0f;
+            m_chargeIndicator.fillNormal.alpha = m_displayedChargeValue >= BatteryManager.LOW_CHARGE_THRESHOLD ? 1.0f : 0.0f;
+            m_chargeIndicator.fillLow.alpha = m_displayedChargeValue < BatteryManager.LOW_CHARGE_THRESHOLD && m_displayedChargeValue >= BatteryManager.CRITICAL_CHARGE_THRESHOLD ? 1.0f : 0.0f;
+            m_chargeIndicator.fillCritical.alpha = m_displayedChargeValue < BatteryManager.CRITICAL_CHARGE_THRESHOLD ? 1.0f : 0.0f;
             // The blink overlay alpha swings between 0 and 1, at 5 rad/s of game time.
-            m_chargeIndicator.fillCriticalBlink.alpha = m_displayedChargeValue < 5.0f ? 0.5f + (Mathf.Sin(5.0f * Time.time) / 2.0f) : 0.0f;
+            m_chargeIndicator.fillCriticalBlink.alpha = m_displayedChargeValue < BatteryManager.CRITICAL_CHARGE_THRESHOLD ? 0.5f + (Mathf.Sin(5.0f * Time.time) / 2.0f) : 0.0f;
             // While the flash animation runs it owns the critical background alpha, so it must not
             // be overwritten here.
             if (!m_criticalEnergyFlashAnimationActive)
             {
-                m_chargeIndicator.backgroundCritical.alpha = m_displayedChargeValue < 5.0f ? 1.0f : 0.0f;
+                m_chargeIndicator.backgroundCritical.alpha = m_displayedChargeValue < BatteryManager.CRITICAL_CHARGE_THRESHOLD ? 1.0f : 0.0f;
             }
         }
     }
