@@ -4,8 +4,6 @@ using UnityEngine;
 /// Credits screen with a version label, a back action and a link button.
 /// </summary>
 public class CreditsScreen : MenuScreen {
-    public CreditsScreen() { }
-
     public override void Start () {
 		// Sets the label before base.Start hides the screen; throws if VersionLabel is missing.
 		UILabel label = Utils.FindTransform(transform, "VersionLabel", false).gameObject.GetComponent<UILabel>();

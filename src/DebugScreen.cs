@@ -5,8 +5,6 @@ using UnityEngine;
 /// Developer screen for changing the profile and the game state.
 /// </summary>
 public class DebugScreen : MenuScreen {
-	public DebugScreen() { }
-
 	public override void Update () {
 		// The profile is saved before going back, as with BackButton.
 		if (Input.GetKeyDown(KeyCode.Escape)) {

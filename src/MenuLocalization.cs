@@ -6,8 +6,6 @@ using UnityEngine;
 /// </summary>
 [RequireComponent(typeof(UILabel))]
 public class MenuLocalization : MonoBehaviour {
-	public MenuLocalization() { }
-
     public void Start () {
 		UILabel textLabel = GetComponent<UILabel>();
 		// An empty label has no key to look up and is left as it is.

@@ -3,8 +3,6 @@
 /// configured delay.
 /// </summary>
 public class TutorialTriggerLightningStormArmed : TutorialTriggerBase {
-    public TutorialTriggerLightningStormArmed() { }
-
     public override void Awake() {
          base.Awake();
     }

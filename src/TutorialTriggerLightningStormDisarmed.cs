@@ -2,8 +2,6 @@
 /// Same as the armed trigger, but completes when a lightning storm is disarmed.
 /// </summary>
 public class TutorialTriggerLightningStormDisarmed : TutorialTriggerBase {
-	public TutorialTriggerLightningStormDisarmed() { }
-
 	public override void Awake() {
 	     base.Awake();
 	}

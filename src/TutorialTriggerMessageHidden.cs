@@ -4,8 +4,6 @@
 public class TutorialTriggerMessageHidden : TutorialTriggerBase {
     public TutorialMessage m_message;
 
-    public TutorialTriggerMessageHidden() { }
-
     public override void Awake() {
         base.Awake();
     }

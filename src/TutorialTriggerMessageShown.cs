@@ -4,8 +4,6 @@
 public class TutorialTriggerMessageShown : TutorialTriggerBase {
     public TutorialMessage m_message;
 
-    public TutorialTriggerMessageShown() { }
-
     public override void Awake() {
         base.Awake();
     }

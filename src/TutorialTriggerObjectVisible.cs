@@ -15,8 +15,6 @@ public class TutorialTriggerObjectVisible : TutorialTriggerBase {
 
     private const float VERTICAL_THRESHOLD = 0.75f;
 
-    public TutorialTriggerObjectVisible() { }
-
     public override void Awake() {
         base.Awake();
     }

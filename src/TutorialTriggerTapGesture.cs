@@ -4,8 +4,6 @@
 public class TutorialTriggerTapGesture : TutorialTriggerBase {
 	private readonly string BUTTON_NAME = "TutorialOKButton";
 
-	public TutorialTriggerTapGesture() { }
-
 	public override void Awake() {
 	     base.Awake();
 	}
