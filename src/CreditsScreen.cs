@@ -18,7 +18,7 @@ public class CreditsScreen : MenuScreen {
         }
 	}
 	
-	public override void OnClick(UnityEngine.GameObject button) {
+	public override void OnClick(GameObject button) {
 		base.OnClick(button);
 		if (button.name == "BackButton")
 		{

@@ -22,7 +22,7 @@ public class DebugScreen : MenuScreen {
 		infoLabel.text = string.Format("v. {0} :: {1} ({2}) :: {3}", Game.VERSION, Application.loadedLevelName, level ? level.id : "-", platform);
 	}
 
-	public override void OnClick(UnityEngine.GameObject button) {
+	public override void OnClick(GameObject button) {
 		base.OnClick(button);
 		// Names are matched by substring, so the order of these branches decides which action a
 		// name triggers.

@@ -89,8 +89,7 @@ public class FocusBeam : GameElement
 			beamMaxLength = hit.distance;
 		}
 
-		RaycastHit[] hits;
-		hits = Physics.SphereCastAll(m_turret.position, m_beamRadius, m_turret.forward, beamMaxLength, 1 << m_gameElementsLogicalLayer);
+		RaycastHit[] hits = Physics.SphereCastAll(m_turret.position, m_beamRadius, m_turret.forward, beamMaxLength, 1 << m_gameElementsLogicalLayer);
 
 		for (int i = 0; i < hits.Length; ++i)
 		{

@@ -173,9 +173,9 @@ public class GameScreen : MenuScreen
         }
 
         // find buttons
-        CacheHUDButton("LightningStormButton", out m_buttons[(int)GameScreen.HUDButtonType.LIGHTNING_STORM]);
-        CacheHUDButton("RechargeButton", out m_buttons[(int)GameScreen.HUDButtonType.RECHARGE]);
-        CacheHUDButton("HintButton", out m_buttons[(int)GameScreen.HUDButtonType.HINT]);
+        CacheHUDButton("LightningStormButton", out m_buttons[(int)HUDButtonType.LIGHTNING_STORM]);
+        CacheHUDButton("RechargeButton", out m_buttons[(int)HUDButtonType.RECHARGE]);
+        CacheHUDButton("HintButton", out m_buttons[(int)HUDButtonType.HINT]);
 
         // pause button
         m_pauseButton = Utils.FindGameObject(transform, "PauseButton", true);
@@ -227,7 +227,7 @@ public class GameScreen : MenuScreen
     public override void Update()
     {
         // operate outside of the state machine
-        if (UnityEngine.Input.GetKeyDown(KeyCode.Escape) && m_pauseButton.activeSelf)
+        if (Input.GetKeyDown(KeyCode.Escape) && m_pauseButton.activeSelf)
         {
             // stop the level music, as the pause button does
             if (m_musicManager)
@@ -235,7 +235,7 @@ public class GameScreen : MenuScreen
                 m_musicManager.Play(MusicManager.Track.NONE);
             }
 
-            UnityEngine.Time.timeScale = 0.0f;
+            Time.timeScale = 0.0f;
             m_menuManager.SetScreen("PauseScreen");
             EventManager.RaiseOnGamePaused();
         }
@@ -378,7 +378,7 @@ public class GameScreen : MenuScreen
         SetState(m_state);
 
         // reset timeScale
-        UnityEngine.Time.timeScale = 1.0f;
+        Time.timeScale = 1.0f;
 
         // Force a refresh of the panel so that elements materialize to the beginning of the animation
         m_panel.Refresh();
@@ -408,7 +408,7 @@ public class GameScreen : MenuScreen
                 m_musicManager.Play(MusicManager.Track.NONE);
             }
 
-            UnityEngine.Time.timeScale = 0.0f;
+            Time.timeScale = 0.0f;
             m_menuManager.SetScreen("PauseScreen");
             EventManager.RaiseOnGamePaused();
         }
@@ -429,7 +429,7 @@ public class GameScreen : MenuScreen
                     m_musicManager.Play(MusicManager.Track.NONE);
                 }
 
-                UnityEngine.Time.timeScale = 0.0f;
+                Time.timeScale = 0.0f;
                 m_menuManager.SetScreen("StoreScreen", "UTILITIES");
                 EventManager.RaiseOnGamePaused();
                 EventManager.RaiseOnStoreOpened(gameObject.name);
@@ -460,7 +460,7 @@ public class GameScreen : MenuScreen
                     m_musicManager.Play(MusicManager.Track.NONE);
                 }
 
-                UnityEngine.Time.timeScale = 0.0f;
+                Time.timeScale = 0.0f;
                 m_menuManager.SetScreen("StoreScreen", "UTILITIES");
                 EventManager.RaiseOnGamePaused();
                 EventManager.RaiseOnStoreOpened(gameObject.name);
@@ -484,7 +484,7 @@ public class GameScreen : MenuScreen
         }
 
         // record time the loading sequence started
-        m_loadingStartTime = System.DateTime.Now;
+        m_loadingStartTime = DateTime.Now;
         // loading not completed yet
         m_loadingFinished = false;
 
@@ -524,7 +524,7 @@ public class GameScreen : MenuScreen
         m_state = State.LOADING;
 
         // pause the game
-        UnityEngine.Time.timeScale = 0.0f;
+        Time.timeScale = 0.0f;
 
         // show the stats screen
         m_menuManager.SetScreen("StatsScreen", "animate");
@@ -888,10 +888,8 @@ public class GameScreen : MenuScreen
             {
                 if (m_batteryManager.charge < m_batteryManager.capacity)
                 {
-                    float rotFactor = RECHARGE_NEEDLE_SPEED_FACTOR;
-
                     Transform trans = m_rechargeIndicator.needle.transform;
-                    trans.Rotate(0.0f, 0.0f, rotFactor * Time.deltaTime * m_batteryManager.rechargeRate);
+                    trans.Rotate(0.0f, 0.0f, RECHARGE_NEEDLE_SPEED_FACTOR * Time.deltaTime * m_batteryManager.rechargeRate);
                 }
             }
         }

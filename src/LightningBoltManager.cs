@@ -64,7 +64,7 @@ public class LightningBolt {
 			// slot 2i+1 the new one; the first pair starts at the exact source.
 			positions[startIndex + 2*i] = zigPosition;
 
-			float t = (float)i/(float)totalZigs;
+			float t = (float)i/totalZigs;
 
 			zigPosition = Vector3.Lerp(m_source.position, m_target.position, t);
 
@@ -253,7 +253,7 @@ public class LightningBoltManager : MonoBehaviour {
 		// gives full volume.
 		float normalizedActiveLB = (Mathf.Clamp(activeLB, 0, ELECTRICITY_SOUND_STEPS)/(float)ELECTRICITY_SOUND_STEPS);
 
-		normalizedActiveLB = (float)Easing.Apply(0f, 1f, normalizedActiveLB, 1f, EasingType.OUT_QUADRATIC);
+		normalizedActiveLB = Easing.Apply(0f, 1f, normalizedActiveLB, 1f, EasingType.OUT_QUADRATIC);
 
 		// Multiplying by timeScale silences the hum while time is stopped.
 		audio.volume = Profile.Instance.settings.effectsVolume*normalizedActiveLB*Time.timeScale;

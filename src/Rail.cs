@@ -19,7 +19,7 @@ public class Rail : GameElement
 	public float m_mountPosition		= 0.5f;
 	public bool m_reverse;
 	
-	private Rail.MotionPhase m_motionPhase;
+	private MotionPhase m_motionPhase;
 	private float m_motionTimer;
 
 	public override void Awake ()

@@ -14,8 +14,7 @@ public class TextureScaler : MonoBehaviour
 	
 	void Start()
 	{
-		Rect absoluteRect;
-		absoluteRect = new Rect();
+		Rect absoluteRect = new Rect();
 		absoluteRect.width = m_rect.width * Screen.width;
 		absoluteRect.height = m_rect.height * Screen.height;
 		// Centres the texture, e.g. x 0.5 on an 800 px screen with width 0.25 gives 400 - 100 =

@@ -55,9 +55,7 @@ public class TutorialMessage : MonoBehaviour {
 	// Awake
 	public void Awake() {
 		// Find visual
-		Transform transform = null;
-
-		transform = this.transform.FindChild("Visuals");
+		Transform transform = this.transform.FindChild("Visuals");
 		
 		if(transform != null) {
 			m_visual = transform.gameObject;
