@@ -75,33 +75,33 @@ public class AnalyticsManager : MonoBehaviour {
 		LevelStats stats=level.stats;
 
 		//Parameters for timed event
-		Dictionary<string, string> parameters1 = new Dictionary<string, string>();
+		Dictionary<string, string> timedEventParameters = new Dictionary<string, string>();
 		
 		// Bucketing keeps the number of distinct parameter values small, e.g. 8.6 reports as 7 and
 		// 23.9 as 20.
 		int energyUsed=RoundBatteryUseToRange(stats.batteryChargeUsed);
 
-		parameters1.Add("Energy used",energyUsed.ToString());
-		parameters1.Add("Coins earned",stats.coins.ToString());		
-		parameters1.Add("Light detectors activated",stats.lightDetectorsActivated.ToString());
+		timedEventParameters.Add("Energy used",energyUsed.ToString());
+		timedEventParameters.Add("Coins earned",stats.coins.ToString());		
+		timedEventParameters.Add("Light detectors activated",stats.lightDetectorsActivated.ToString());
 
 		// The parameters are passed here but the overload that receives them only ends the event,
 		// so they are not sent.
-		EndTimedEvent(eventName,parameters1);	//end level complete $level$
+		EndTimedEvent(eventName,timedEventParameters);	//end level complete $level$
 
 
 		//Parameters for general data
-		Dictionary<string, string> parameters2 = new Dictionary<string, string>();
+		Dictionary<string, string> levelEndParameters = new Dictionary<string, string>();
 
-		parameters2.Add("Level number",GetCurrentLevelName());
-		parameters2.Add("Energy used",energyUsed.ToString());
-		parameters2.Add("Coins earned",stats.coins.ToString());		
-		parameters2.Add("Light detectors activated",stats.lightDetectorsActivated.ToString());
-		parameters2.Add("Duration",stats.duration.ToString());
+		levelEndParameters.Add("Level number",GetCurrentLevelName());
+		levelEndParameters.Add("Energy used",energyUsed.ToString());
+		levelEndParameters.Add("Coins earned",stats.coins.ToString());		
+		levelEndParameters.Add("Light detectors activated",stats.lightDetectorsActivated.ToString());
+		levelEndParameters.Add("Duration",stats.duration.ToString());
 
 		// The same figures are sent again as a plain event, together with the level number and
 		// duration.
-		LogEventWithParameters("Level end data",parameters2,false);
+		LogEventWithParameters("Level end data",levelEndParameters,false);
 	}
 	
 	void OnLightningStormActivated(LightningStormManager lightningStormManager)

@@ -314,8 +314,8 @@ public class BatteryManager : MonoBehaviour
             return;
 
         // DISCHARGE_RATE is per second of game time: 3.33 for 0.5 seconds drains about 1.67.
-        float x = Time.deltaTime * DISCHARGE_RATE[m_dischargeUpgrade];
-        m_charge -= x;
+        float discharge = Time.deltaTime * DISCHARGE_RATE[m_dischargeUpgrade];
+        m_charge -= discharge;
 
         if (m_charge <= 0)
         {
@@ -325,13 +325,13 @@ public class BatteryManager : MonoBehaviour
 
         // The critical sound plays only on the frame charge crosses below 5, not on every frame it
         // stays below.
-        if (m_charge < CRITICAL_CHARGE_THRESHOLD && m_charge + x >= CRITICAL_CHARGE_THRESHOLD)
+        if (m_charge < CRITICAL_CHARGE_THRESHOLD && m_charge + discharge >= CRITICAL_CHARGE_THRESHOLD)
         {
             if (m_criticalSound)
                 audio.PlayOneShot(m_criticalSound);   
         }
 
-        EventManager.RaiseOnBatteriesDischarged(x);
+        EventManager.RaiseOnBatteriesDischarged(discharge);
     }
 
     private void OnStoreOpened(string lastScreen)

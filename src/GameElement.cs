@@ -383,9 +383,9 @@ public class GameElement : Node
 		case State.RELEASED:
 			// m_timer still holds the value from the end of the lift (at least GRAB_DURATION), so
 			// counting it down replays the lift curve in reverse and lowers the element.
-			Vector3 position2 = transform.position;
-			position2.y = m_initialPosition.y + Easing.Apply (0.0f, FLOAT_HEIGHT, m_timer, GRAB_DURATION, EasingType.OUT_QUADRATIC);
-			rigidbody.MovePosition (position2);
+			Vector3 releasedPosition = transform.position;
+			releasedPosition.y = m_initialPosition.y + Easing.Apply (0.0f, FLOAT_HEIGHT, m_timer, GRAB_DURATION, EasingType.OUT_QUADRATIC);
+			rigidbody.MovePosition (releasedPosition);
 			
 			m_timer -= Time.deltaTime;
 			
@@ -393,9 +393,9 @@ public class GameElement : Node
 			{
 				// The easing can stop short of zero height on the last frame, so the element is
 				// snapped to its exact initial height.
-				position2.y = m_initialPosition.y;
+				releasedPosition.y = m_initialPosition.y;
 				
-				rigidbody.MovePosition (position2);
+				rigidbody.MovePosition (releasedPosition);
 				
 				SetState (State.POWER_OFF);
 				
